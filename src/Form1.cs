@@ -326,7 +326,6 @@ namespace Pinfig
                     }
                     else
                     {
-                        s1 = WildNum(s);
                         n1 = func.FindIndex(us=>us[0]==(dataUs & 0x7fff));
                         if (n1 >= 0)
                         {
@@ -344,6 +343,7 @@ namespace Pinfig
                             else for (n2 = 1; n2 < 10 && func[n1][n2] > 0; n2++)
                             {
                                 string comment = "";
+                                s1 = WildNum(s);
                                 DataGridViewComboBoxCell box = new DataGridViewComboBoxCell();
                                 string ts;
                                 ts = Sarray[(func[n1][n2] - Soffset)];
@@ -461,7 +461,9 @@ namespace Pinfig
             DataGridViewColumn last = new DataGridViewColumn();
             last.CellTemplate = dataGridView1.Columns[1].CellTemplate;
             dataGridView1.Columns.Add(last);
-            // NaturalSort is hooked into SortCompare, so "P10" sorts after "P2".
+            // NaturalSort is hooked into SortCompare, so "P10" sorts after "P2". A pending edit of
+            // the first cell would be committed over the first pin by the sort.
+            dataGridView1.CancelEdit();
             dataGridView1.Sort(dataGridView1.Columns[0], ListSortDirection.Ascending);
 
             for (i = 1; i * 2 < dataGridView1.Columns.Count; i++)
