@@ -500,8 +500,8 @@ namespace Pinfig
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {
                 string s = openFileDialog1.FileName;
-                // Keeps the folder with its trailing backslash for the next dialog.
-                CurrentDir = s.Substring(0,s.LastIndexOf('\\')+1);
+                // Keeps the folder with its trailing separator for the next dialog.
+                CurrentDir = s.Substring(0,s.LastIndexOf(Path.DirectorySeparatorChar)+1);
                 DeviceLoad(openFileDialog1.FileName);
                 deviceCombo.Text = "";
                 dataGridView1.Rows.Clear();
@@ -741,7 +741,7 @@ namespace Pinfig
 
                         if(CopyTime > 0)
                         {
-                            s=((char)0x22)+filename.Substring(filename.LastIndexOf('\\')+1)+((char)0x22)+" © "+CopyRight;
+                            s=((char)0x22)+filename.Substring(filename.LastIndexOf(Path.DirectorySeparatorChar)+1)+((char)0x22)+" © "+CopyRight;
                             toolStripStatusLabel1.Text = s;
                             // CopyTime is in units of five seconds; a value of 2 shows the notice
                             // for 10 000 ms.
@@ -881,7 +881,7 @@ namespace Pinfig
                         File.Delete(bk);
                     File.Move(saveFileDialog1.FileName, bk);
                 }
-                SaveDir = saveFileDialog1.FileName.Substring(0, saveFileDialog1.FileName.LastIndexOf('\\') + 1);
+                SaveDir = saveFileDialog1.FileName.Substring(0, saveFileDialog1.FileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 using (TextWriter tw = File.CreateText(saveFileDialog1.FileName))
                 {
                     int i, n, n1;
@@ -1242,7 +1242,7 @@ namespace Pinfig
             openFileDialog2.FileName = "";
             if (openFileDialog2.ShowDialog() == DialogResult.OK)
             {
-                SaveDir = openFileDialog2.FileName.Substring(0, openFileDialog2.FileName.LastIndexOf('\\') + 1);
+                SaveDir = openFileDialog2.FileName.Substring(0, openFileDialog2.FileName.LastIndexOf(Path.DirectorySeparatorChar) + 1);
                 using (TextReader tr = File.OpenText(openFileDialog2.FileName))
                 {
                     saveFileDialog1.FileName = openFileDialog2.FileName;
@@ -1387,7 +1387,7 @@ namespace Pinfig
 
         private void Help_button_MouseUp(object sender, MouseEventArgs e)
         {
-            System.Diagnostics.Process.Start("http://pinfig-help.example/");
+            System.Diagnostics.Process.Start(HelpPage);
         }
         public enum RegTyp
         {
@@ -1429,7 +1429,7 @@ namespace Pinfig
         string SaveDir="";
         string CurrentDev="";
         string CopyRight = "";
-        string HelpPage = "";
+        string HelpPage = "http://pinfig-help.example/";
 
         int CopyTime;
         /// <summary>
