@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -148,6 +149,55 @@ namespace Pinfig.Tests
             }
             // The lines before the unjust register name were applied.
             Assert.Equal("Input", Driver.Row(form, "11")[2]);
+        }
+    
+        [Fact]
+        public void Settings_change_the_window_on_start_and_closing_writes_the_folders_used()
+        {
+            string folder = Driver.NewFolder("Position 30 40\nForm 700 300\nCopy 2\nStrings (Unicode)\n"
+                + "Familie\nSichern(*.c)\nLaden(*.c)\nEnde\nBaustein\nFalsche Datei !\nFalsche Version !\n");
+            Directory.CreateDirectory(folder + "defs");
+            Directory.CreateDirectory(folder + "out");
+            string dev = Driver.MakeDev(folder + "defs/sample.dev");
+            Form1 form = new Form1();
+
+            Assert.Equal(new[] { 30, 40, 700, 300 }, new[] { form.Top, form.Left, form.Width, form.Height });
+            Assert.Equal(new[] { "Familie", "Baustein", "Ende", "Help" },
+                new[] { "Device_button", "label1", "Exit_button", "Help_button" }.Select(c => Driver.Text(form, c)));
+
+            string versionMessage = null;
+            var timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                timer.Stop();
+                Driver.Family(form, Driver.MakeDev(folder + "old.dev", d => d.Replace("Ver.100", "Ver.80")));
+                versionMessage = Driver.Status(form);
+                Driver.Family(form, dev);
+                Driver.Choose(form, "DEV-20");
+                Driver.Save(form, folder + "out/pins.c");
+                Driver.Press(form, "Exit_button_MouseUp");
+            };
+            timer.Start();
+            Application.Run(form);
+
+            Assert.Equal("Falsche Version !", versionMessage);
+            Assert.Equal(10000, Driver.Get<System.Windows.Forms.Timer>(form, "timer1").Interval);
+            string[] ini = File.ReadAllLines(folder + "pinfig.ini");
+            Assert.Equal(new[] { "Device " + folder + "defs/", "Write " + folder + "out/", "Strings (Unicode)", "Familie" }, ini.Skip(2).Take(4));
+        }
+
+        [Fact]
+        public void Help_starts_the_HelpPage()
+        {
+            string folder = Driver.NewFolder();
+            File.WriteAllText(folder + "help.sh", "#!/bin/sh\ntouch \"$0.started\"\n");
+            Process.Start("chmod", "+x " + folder + "help.sh").WaitForExit();
+            File.WriteAllText("pinfig.ini", "HelpPage " + folder + "help.sh\n");
+
+            Driver.Press(new Form1(), "Help_button_MouseUp");
+
+            for (int i = 0; i < 50 && !File.Exists(folder + "help.sh.started"); i++) Thread.Sleep(100);
+            Assert.True(File.Exists(folder + "help.sh.started"));
         }
     }
 }
