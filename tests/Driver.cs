@@ -75,22 +75,29 @@ namespace Pinfig.Tests
             }
         }
 
+        public static ComboBox Devices(Form1 form) => (ComboBox)form.Controls["deviceCombo"];
+
         public static void Choose(Form1 form, string device)
         {
-            ((ComboBox)form.Controls["deviceCombo"]).SelectedItem = device;
+            Devices(form).SelectedItem = device;
+        }
+
+        static DataGridViewRow PinRow(Form1 form, string pin)
+        {
+            return Grid(form).Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == pin);
         }
 
         // The row of a pin: its cells as text, an empty cell as "".
         public static string[] Row(Form1 form, string pin)
         {
-            DataGridViewRow row = Grid(form).Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == pin);
+            DataGridViewRow row = PinRow(form, pin);
             return Enumerable.Range(0, Grid(form).ColumnCount).Select(n => row.Cells[n].Value == null ? "" : row.Cells[n].Value.ToString()).ToArray();
         }
 
         // Picks a choice in the combo beside the label of a pin's row.
         public static void Set(Form1 form, string pin, string label, string choice)
         {
-            DataGridViewRow row = Grid(form).Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == pin);
+            DataGridViewRow row = PinRow(form, pin);
             int n = row.Cells.Cast<DataGridViewCell>().Single(c => (string)c.Value == label).ColumnIndex;
             row.Cells[n + 1].Value = choice;
         }

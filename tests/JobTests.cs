@@ -42,7 +42,7 @@ namespace Pinfig.Tests
 
             Driver.Family(form, Driver.MakeDev(folder + "sample.dev"));
 
-            Assert.Equal(new[] { "DEV-8", "DEV-20" }, ((ComboBox)form.Controls["deviceCombo"]).Items.Cast<string>());
+            Assert.Equal(new[] { "DEV-8", "DEV-20" }, Driver.Devices(form).Items.Cast<string>());
             Assert.Equal("\"sample.dev\" © Sample Semiconductor Co.", Driver.Status(form));
             Assert.Equal(5000, Driver.Get<System.Windows.Forms.Timer>(form, "timer1").Interval);
         }
@@ -59,11 +59,11 @@ namespace Pinfig.Tests
 
             Driver.Family(form, broken);
             Assert.Equal("Ileagal definition file !", Driver.Status(form));
-            Assert.Empty(((ComboBox)form.Controls["deviceCombo"]).Items);
+            Assert.Empty(Driver.Devices(form).Items);
 
             Driver.Family(form, Driver.MakeDev(folder + "old.dev", d => d.Replace("Ver.100", "Ver.80")));
             Assert.Equal("File version is mismatch !", Driver.Status(form));
-            Assert.Empty(((ComboBox)form.Controls["deviceCombo"]).Items);
+            Assert.Empty(Driver.Devices(form).Items);
         }
 
         [Fact]
