@@ -733,6 +733,8 @@ namespace Pinfig
                         && version>=VerMin
                         && version<=VerMax)
                     {
+                        // An entry stored as 0 names no string and no device to list.
+                        device.RemoveAll(tmp => tmp[0] < Soffset);
                         device.Sort(CompDevice);
                         for (i = 0; i < device.Count(); i++)
                         {

@@ -45,6 +45,9 @@ namespace Pinfig.Tests
             Assert.Equal(new[] { "DEV-8", "DEV-20" }, Driver.Devices(form).Items.Cast<string>());
             Assert.Equal("\"sample.dev\" © Sample Semiconductor Co.", Driver.Status(form));
             Assert.Equal(5000, Driver.Get<System.Windows.Forms.Timer>(form, "timer1").Interval);
+
+            Driver.Family(form, Driver.MakeDev(folder + "zero.dev", d => d.Replace("device    DEV-20", "device\ndevice    DEV-20")));
+            Assert.Equal(new[] { "DEV-8", "DEV-20" }, Driver.Devices(form).Items.Cast<string>());
         }
 
         [Fact]

@@ -9,6 +9,7 @@
 //   table     <name>                     (the entry lines after it are its groups)
 //   entry     <shown text> <value>       ("value;comment" or a register name)
 //   device    <name>                     (the pin lines after it are its pins)
+//   device                               (no name: an entry 0 with no second word)
 //   pin       <pin number> <function> ...
 //   title     <column-pair title>
 //   copy      <text>                     (the first is the copyright, "Ver.NNN" the version)
@@ -80,6 +81,11 @@ namespace DevFileMaker
                         sections[5].Add(words[0]);
                         break;
                     case "device":
+                        if (words.Count == 0)
+                        {
+                            sections[3].Add(0);
+                            break;
+                        }
                         if (devices > 0) sections[4].Add(0);
                         sections[3].Add(words[0]);
                         sections[3].Add(devices++);
