@@ -834,7 +834,7 @@ namespace Pinfig
                     if (func[n][n1] >= Soffset)
                     {
                         int k;
-                        if ((k = Sarray[func[n][n1] - Soffset].IndexOf(reg)) <= 1)
+                        if ((k = Sarray[func[n][n1] - Soffset].IndexOf(reg)) >= 0 && k <= 1)
                         {
                             fs = Sarray[func[n][n1] - Soffset];
                             if (k == 0 ||(k==1 && (fs[0]=='#'))) break;
@@ -1143,7 +1143,9 @@ namespace Pinfig
                             n2 = Sarray.IndexOf(spin) + Soffset;
                             n2 = tblid.FindIndex(tmp => tmp[0] == n2);
                             int nx = 0;
-                            for (n2 = (int)tblid[n2][1]; n2 < tbl.Count; n2++)
+                            // The table ends where the next one starts, or at the end of tbl.
+                            int tblend = n2 < tblid.Count - 1 ? tblid[n2 + 1][1] : tbl.Count;
+                            for (n2 = (int)tblid[n2][1]; n2 < tblend; n2++)
                             {
                                 if (tbl[n2] > 0x8000)
                                 {
