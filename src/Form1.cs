@@ -507,7 +507,7 @@ namespace Pinfig
                 dataGridView1.Rows.Clear();
                 dataGridView1.ColumnCount = 3;
                 dataGridView1.Columns[1].HeaderText = "";
-                DevPass = openFileDialog1.FileName;
+                DevPath = openFileDialog1.FileName;
             }
         }
         bool DeviceLoad(string filename)
@@ -889,7 +889,7 @@ namespace Pinfig
                     int i, n, n1;
                     int val;
                     List<register> Li=new List<register>();
-                    tw.WriteLine("// Device:" + CurrentDev + " ["+DevPass+']');
+                    tw.WriteLine("// Device:" + CurrentDev + " ["+DevPath+']');
                     for (i = 0; i < dataGridView1.Rows.Count; i++)
                     {
                         for (n = 1; n < dataGridView1.Rows[i].Cells.Count; n += 2)
@@ -1268,7 +1268,7 @@ namespace Pinfig
                                 // header before any register line is matched.
                                 if (DeviceLoad(devname))
                                 {
-                                    DevPass = devname;
+                                    DevPath = devname;
                                     System.Threading.Thread.Sleep(10);
                                 }
                                 else
@@ -1428,7 +1428,7 @@ namespace Pinfig
         List<ushort> title = new List<ushort>();
         List<string> Lang = new List<string>();
 
-        string DevPass="";
+        string DevPath="";
         string CurrentDir="";
         string SaveDir="";
         string CurrentDev="";
