@@ -173,8 +173,8 @@ namespace Pinfig
         }
         int CompDevice(ushort[] ux, ushort[] uy)
         {
-            string x = (Sarray[ux[0] - Soffset]);
-            string y = (Sarray[uy[0] - Soffset]);
+            string x = Sarray[ux[0] - Soffset];
+            string y = Sarray[uy[0] - Soffset];
 
             return NaturalSort(x, y);
         }
@@ -185,13 +185,12 @@ namespace Pinfig
             string y = e.CellValue2 == null ? "" : e.CellValue2.ToString();
             e.SortResult = NaturalSort(x,y);
             e.Handled = true;
-            return;
         }
 
         int CompRegister(register rx, register ry)
         {
-            string x = (rx.name);
-            string y = (ry.name);
+            string x = rx.name;
+            string y = ry.name;
 
             return NaturalSort(x, y);
         }
@@ -317,7 +316,7 @@ namespace Pinfig
                 // the entry with bit 15 clear that follows a pin name is the first function.
                 if ((dataUs & 0x7fff) >= Soffset)
                 {
-                    s = (Sarray[(dataUs & 0x7fff)-Soffset]);
+                    s = Sarray[(dataUs & 0x7fff)-Soffset];
                     if (n == 0)
                     {
                         dataGridView1.Rows.Add();
@@ -346,14 +345,13 @@ namespace Pinfig
                                 s1 = WildNum(s);
                                 DataGridViewComboBoxCell box = new DataGridViewComboBoxCell();
                                 string ts;
-                                ts = Sarray[(func[n1][n2] - Soffset)];
+                                ts = Sarray[func[n1][n2] - Soffset];
                                 x = ts.IndexOf('=');
                                 if (x > 0)
                                 {
                                     comment = ts.Substring(0, x);
                                 }
 
-                                ts = Sarray[(func[n1][n2] - Soffset)];
                                 x = ts.IndexOf("=%");
                                 n3 = ts.IndexOf('_');
 
@@ -446,7 +444,7 @@ namespace Pinfig
                                     dataGridView1.Rows[j-1].Cells[(n * 2) - 1].Value = s1;
                                     dataGridView1.Rows[j - 1].Cells[(n * 2) - 1].ToolTipText = s;
                                     dataGridView1.Rows[j - 1].Cells[(n * 2) - 1].ReadOnly = true;
-                                    dataGridView1.Rows[j - 1].Cells[(n * 2)] = (DataGridViewCell)box;
+                                    dataGridView1.Rows[j - 1].Cells[(n * 2)] = box;
                                     n++;
                                 }
                             }
@@ -581,7 +579,7 @@ namespace Pinfig
                                         // Checksum is fed the encoded byte before it is decoded,
                                         // so both sides must agree on checksumming the raw file
                                         // bytes.
-                                        temp[n] ^= (byte)key[i++];
+                                        temp[n] ^= key[i++];
                                         // After every full pass over the key, each key byte is
                                         // shifted by (n - pos), so decoding depends on the exact
                                         // byte position within the string.
@@ -611,7 +609,7 @@ namespace Pinfig
                                 // must be processed exactly in file order or every later value
                                 // decodes wrong.
                                 rd = crc2(ref tcr,ref icr,ref decoder,rd);
-                                tmp[0] = (ushort)((rd & 0x7fff));
+                                tmp[0] = (ushort)(rd & 0x7fff);
                                 pos = 1;
                                 // A function record is a name id followed by option ids; the word
                                 // with bit 15 set, or a zero, ends the record. tmp holds at most
@@ -620,7 +618,7 @@ namespace Pinfig
                                 {
                                     rd = br.ReadUInt16();
                                     rd = crc2(ref tcr, ref icr, ref decoder, rd);
-                                    tmp[pos++] = (ushort)((rd & 0x7fff));
+                                    tmp[pos++] = (ushort)(rd & 0x7fff);
                                 }
                                 func.Add(tmp);
                             }
@@ -675,13 +673,11 @@ namespace Pinfig
                                     }
                                     {
                                         ushort[] temp = new ushort[2];
-                                        ushort temp1 = 0;
-                                        temp1 = (ushort)tblbase;
                                         temp[0] = rd;
                                         // tblid stores each table's name id and its start offset
                                         // in tbl; a table's end is the next entry's start, or the
                                         // end of tbl.
-                                        temp[1] = temp1;
+                                        temp[1] = (ushort)tblbase;
                                         tblid.Add(temp);
                                     }
                                 }
@@ -704,12 +700,12 @@ namespace Pinfig
                             if (rd >= Soffset)
                             {
                                 rd = crc2(ref tcr, ref icr, ref decoder, rd);
-                                CopyRight = (Sarray[rd-Soffset]);
+                                CopyRight = Sarray[rd-Soffset];
                             }
                             while ((rd = br.ReadUInt16()) > 0xf)
                             {
                                 rd = crc2(ref tcr, ref icr, ref decoder, rd);
-                                s = (Sarray[rd-Soffset]);
+                                s = Sarray[rd-Soffset];
                                 // A copy entry whose text starts with "Ver." carries the numeric
                                 // file version; the text must be at least four characters long.
                                 if (s.Substring(0, 4) == "Ver.")
@@ -743,7 +739,7 @@ namespace Pinfig
 
                         if(CopyTime > 0)
                         {
-                            s=((char)0x22)+filename.Substring(filename.LastIndexOf(Path.DirectorySeparatorChar)+1)+((char)0x22)+" © "+CopyRight;
+                            s='"'+filename.Substring(filename.LastIndexOf(Path.DirectorySeparatorChar)+1)+'"'+" © "+CopyRight;
                             toolStripStatusLabel1.Text = s;
                             // CopyTime is in units of five seconds; a value of 2 shows the notice
                             // for 10 000 ms.
@@ -859,11 +855,11 @@ namespace Pinfig
             i = tblid[id][1];
             while (val > 0)
             {
-                if ((tbl[i]) >= 0x8000)
+                if (tbl[i] >= 0x8000)
                     val--;
                 i++;
             }
-            return (i + 1);
+            return i + 1;
         }
 
         private void Write_button_MouseUp(object sender, MouseEventArgs e)
@@ -903,7 +899,7 @@ namespace Pinfig
                                 {
                                     // The bit value comes from the label's trailing number: label
                                     // "X_3" sets mask 8.
-                                    val = 1 << (int.Parse(WildNum(s)));
+                                    val = 1 << int.Parse(s0);
                                 }
                                 s0 = dataGridView1.Rows[i].Cells[n].ToolTipText;
                                 s = GetFunc(s0, s);
@@ -949,7 +945,7 @@ namespace Pinfig
                                                 string ss = s.Substring(1, n2 - 1); 
                                                 for (int j=0; j<tblid.Count;j++)
                                                 {
-                                                    if ((Sarray[tblid[j][0] - Soffset]) == ss)
+                                                    if (Sarray[tblid[j][0] - Soffset] == ss)
                                                     {
                                                         ss = s.Substring(n2 + 1);
                                                         n2 = ss.IndexOf("=%");
@@ -961,7 +957,7 @@ namespace Pinfig
                                                             n2 = GetTblIdByVal(s.Substring(1, s.IndexOf('|') - 1), n2);
                                                             if (n2 >= 0)
                                                             {
-                                                                ss = (Sarray[(tbl[n2] & 0x7fff) - Soffset]);
+                                                                ss = Sarray[(tbl[n2] & 0x7fff) - Soffset];
                                                                 n2 = ss.IndexOf(';');
                                                                 if (n2 > 0 && ss.Length > n2 + 1)
                                                                 {
@@ -985,11 +981,11 @@ namespace Pinfig
                                             string ss = s.Substring(1, n1 - 1);
                                             for (int j = 0; j < tblid.Count; j++)
                                             {
-                                                if ((Sarray[tblid[j][0] - Soffset]) == ss)
+                                                if (Sarray[tblid[j][0] - Soffset] == ss)
                                                 {
                                                     int tbln =dx.Items.IndexOf(dx.Value);
                                                     register tmpx = new register();
-                                                    int tbltop = (int)tblid[j][1];
+                                                    int tbltop = tblid[j][1];
                                                     tmpx.val = int.Parse(WildNum(s));
 
                                                     while (tbltop < tbl.Count() && tbln > 0)
@@ -1063,7 +1059,7 @@ namespace Pinfig
                 case 'g':
                     for (n = 0; n < dataGridView1.RowCount; n++)
                     {
-                        if (dataGridView1.Rows[n].Cells[0].Value!=null && dataGridView1.Rows[n].Cells[0].Value.ToString() == (Sarray[us - Soffset]))
+                        if (dataGridView1.Rows[n].Cells[0].Value!=null && dataGridView1.Rows[n].Cells[0].Value.ToString() == Sarray[us - Soffset])
                         {
                             i = n;
                             break;
@@ -1098,7 +1094,7 @@ namespace Pinfig
                 n = tblid.Count - 1;
                 for (; n > 0 && tblid[n][1] > i; n--) ;
                 i=0;
-                for (n = (int)tblid[n][1]; n < tbl.Count; n++)
+                for (n = tblid[n][1]; n < tbl.Count; n++)
                 {
                     if ((tbl[n] & 0x7fff) == reg)
                     {
@@ -1145,7 +1141,7 @@ namespace Pinfig
                             int nx = 0;
                             // The table ends where the next one starts, or at the end of tbl.
                             int tblend = n2 < tblid.Count - 1 ? tblid[n2 + 1][1] : tbl.Count;
-                            for (n2 = (int)tblid[n2][1]; n2 < tblend; n2++)
+                            for (n2 = tblid[n2][1]; n2 < tblend; n2++)
                             {
                                 if (tbl[n2] > 0x8000)
                                 {
