@@ -600,9 +600,9 @@ namespace Pinfig
                             decoder = (ushort)((tcr & 0xfff) | 0x101);
                             break;
                         case ModeList.function:
-                            // Values 0x0 to 0xf are never data words: any such word ends the
+                            // Values 0 to ModeList.fin are never data words: any such word ends the
                             // section and becomes the next mode.
-                            while ((rd = br.ReadUInt16()) > 0xf)
+                            while ((rd = br.ReadUInt16()) > (int)ModeList.fin)
                             {
                                 ushort[] tmp = new ushort[16];
                                 // Each word is checksummed and decoded in read order, so sections
@@ -624,7 +624,7 @@ namespace Pinfig
                             }
                             break;
                         case ModeList.device:
-                            while ((rd = br.ReadUInt16()) > 0xf)
+                            while ((rd = br.ReadUInt16()) > (int)ModeList.fin)
                             {
                                 ushort[] tmp = new ushort[2];
                                 rd = crc2(ref tcr, ref icr, ref decoder, rd);
@@ -646,7 +646,7 @@ namespace Pinfig
                             }
                             break;
                         case ModeList.pin:
-                            while ((rd = br.ReadUInt16()) > 0xf)
+                            while ((rd = br.ReadUInt16()) > (int)ModeList.fin)
                             {
                                 rd = crc2(ref tcr, ref icr, ref decoder, rd);
                                 pinfunc.Add(rd);
@@ -654,7 +654,7 @@ namespace Pinfig
                             break;
                         case ModeList.table:
                             tblbase = -1;
-                            while ((rd = br.ReadUInt16()) > 0xf)
+                            while ((rd = br.ReadUInt16()) > (int)ModeList.fin)
                             {
                                 rd = crc2(ref tcr, ref icr, ref decoder, rd);
                                 // Inside a table a decoded zero starts a new named table; the next
@@ -689,7 +689,7 @@ namespace Pinfig
                             }
                             break;
                         case ModeList.title:
-                            while ((rd = br.ReadUInt16()) > 0xf)
+                            while ((rd = br.ReadUInt16()) > (int)ModeList.fin)
                             {
                                 rd = crc2(ref tcr, ref icr, ref decoder, rd);
                                 title.Add(rd);
@@ -702,7 +702,7 @@ namespace Pinfig
                                 rd = crc2(ref tcr, ref icr, ref decoder, rd);
                                 CopyRight = Sarray[rd-Soffset];
                             }
-                            while ((rd = br.ReadUInt16()) > 0xf)
+                            while ((rd = br.ReadUInt16()) > (int)ModeList.fin)
                             {
                                 rd = crc2(ref tcr, ref icr, ref decoder, rd);
                                 s = Sarray[rd-Soffset];
